@@ -46,10 +46,10 @@ public class KAudioSource : MonoBehaviour
             {
                 stream = File.OpenRead(filename);
                 stream.Position = offset;
+                // From here on offset counts the bytes of this sound already read, as length does.
+                offset = 0;
             }
-            // Before this comparison, length and offset are both byte counts, while preloadLength
-            // is a count of floats.
-            if (offset < length - preloadLength)
+            if (offset < length - preloadLength * 4)
             {
                 // Keeps at most two chunks decoded ahead of the one now playing.
                 if (clips.Count < 2)
@@ -76,13 +76,13 @@ public class KAudioSource : MonoBehaviour
             {
                 // Final chunk: whatever remains up to length, read and queued once, after which
                 // the stream is closed.
-                AudioClip clip = AudioClip.Create("", (length - offset) / channels, channels, frequency, false);
+                AudioClip clip = AudioClip.Create("", (length - offset) / 4 / channels, channels, frequency, false);
 
-                var bytes = new byte[(length - offset) * 4];
+                var bytes = new byte[length - offset];
 
                 stream.Read(bytes, 0, bytes.Length);
 
-                float[] samples = new float[length - offset];
+                float[] samples = new float[(length - offset) / 4];
                 Buffer.BlockCopy(bytes, 0, samples, 0, bytes.Length);
 
                 clip.SetData(samples, 0);
@@ -90,7 +90,7 @@ public class KAudioSource : MonoBehaviour
 
                 stream.Close();
 
-                offset += (length - offset) * 4;
+                offset = length;
             }
 
             // The next queued chunk starts only after the current clip has finished, which can
@@ -136,6 +136,7 @@ public class KAudioSource : MonoBehaviour
         {
             isPlaying = false;
             stream = null;
+            clips.Clear();
 
             this.gameObject.GetComponent<AudioSource>().Stop();
             this.gameObject.GetComponent<AudioSource>().clip = null;
@@ -161,6 +162,7 @@ public class KAudioSource : MonoBehaviour
         {
             isPlaying = false;
             stream = null;
+            clips.Clear();
 
             this.gameObject.GetComponent<AudioSource>().Stop();
             this.gameObject.GetComponent<AudioSource>().clip = null;
