@@ -41,13 +41,16 @@ public class UIScript : MonoBehaviour
         if (!Directory.Exists(Path.GetDirectoryName(Vars.filename) + "\\Audios\\"))
             Directory.CreateDirectory(Path.GetDirectoryName(Vars.filename) + "\\Audios\\");
 
-        // The copy is named after the next list index; this name is also what GetAudio loads and
-        // what the new entry records.
-        File.Copy(path[0], Path.GetDirectoryName(Vars.filename) + "\\Audios\\" + Vars.audioInfos.Count + ".wav");
+        // The copy takes the first number from the list count up that no file there holds; this
+        // name is also what GetAudio loads and what the new entry records.
+        int number = Vars.audioInfos.Count;
+        while (File.Exists(Path.GetDirectoryName(Vars.filename) + "\\Audios\\" + number + ".wav"))
+            number++;
+        File.Copy(path[0], Path.GetDirectoryName(Vars.filename) + "\\Audios\\" + number + ".wav");
 
         string name = Path.GetFileNameWithoutExtension(path[0]);
         path[0] = path[0].Replace("\\", "/");
-        StartCoroutine(GetAudio(name));
+        StartCoroutine(GetAudio(name, number + ".wav"));
     }
 
     public void DeleteAudio()
@@ -72,9 +75,9 @@ public class UIScript : MonoBehaviour
         Vars.deleteBtn.GetComponent<Button>().enabled = false;
     }
 
-    IEnumerator GetAudio(string audioname)
+    IEnumerator GetAudio(string audioname, string filename)
     {
-        var request = UnityWebRequestMultimedia.GetAudioClip("file:///" + Path.GetDirectoryName(Vars.filename) + "\\Audios\\" + Vars.audioInfos.Count + ".wav", AudioType.WAV);
+        var request = UnityWebRequestMultimedia.GetAudioClip("file:///" + Path.GetDirectoryName(Vars.filename) + "\\Audios\\" + filename, AudioType.WAV);
         yield return request.SendWebRequest();
 
         if (request.result == UnityWebRequest.Result.Success)
@@ -100,7 +103,7 @@ public class UIScript : MonoBehaviour
             label.GetComponent<AudioSelectBtn>().audioname = audioname;
             label.transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = Vars.audioInfos.Count + " " + audioname;
 
-            Vars.audioInfos.Add(new AudioInfo(clip, audioname, Vars.audioInfos.Count + ".wav"));
+            Vars.audioInfos.Add(new AudioInfo(clip, audioname, filename));
             Vars.audiolabels.Add(label);
         }
     }
