@@ -20,7 +20,7 @@ namespace UnityEngine
         /// <summary>
         /// Calls each enabled behaviour's own Start once, then its Update, and moves the clock on.
         /// </summary>
-        public static void Frame(double deltaTime = 1 / 60.0)
+        public static void Frame()
         {
             foreach (var b in objects.ToList().SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList())
             {
@@ -30,7 +30,7 @@ namespace UnityEngine
                     Call(b, "Start");
                 Call(b, "Update");
             }
-            time += deltaTime;
+            time += 1 / 60.0;
         }
 
         private static void Call(MonoBehaviour b, string name)
@@ -174,14 +174,13 @@ namespace UnityEngine
 
     public struct Color
     {
-        public float r, g, b, a;
+        public float r, g, b;
 
         public Color(float r, float g, float b)
         {
             this.r = r;
             this.g = g;
             this.b = b;
-            a = 1;
         }
 
         public static Color white => new Color(1, 1, 1);
