@@ -109,12 +109,20 @@ public static class Editor
         return int.Parse(s, CultureInfo.InvariantCulture);
     }
 
-    private static void Show()
+    /// <summary>
+    /// The text of each label of the audio list, in list order.
+    /// </summary>
+    public static string[] Labels()
     {
         var list = ui.audioList.transform;
+        return Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).GetChild(0).GetComponent<TextMeshProUGUI>().text).ToArray();
+    }
+
+    private static void Show()
+    {
         var wave = (Texture2D)GameObject.Find("Wave").GetComponent<RawImage>().texture;
         var clip = ui.audioSource.clip;
-        Console.WriteLine("labels: " + string.Join(" | ", Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).GetChild(0).GetComponent<TextMeshProUGUI>().text)));
+        Console.WriteLine("labels: " + string.Join(" | ", Labels()));
         Console.WriteLine("id label: " + GameObject.Find("AudioIDLabel").GetComponent<TextMeshProUGUI>().text);
         Console.WriteLine(wave == null ? "wave: black, no texture" : $"wave: {wave.width}x{wave.height}, {Enumerable.Range(0, wave.width * wave.height).Count(i => wave.GetPixel(i % wave.width, i / wave.width).b == 1)} blue pixels");
         Console.WriteLine("delete: " + (Vars.deleteBtn.GetComponent<Button>().enabled ? "enabled" : "disabled"));

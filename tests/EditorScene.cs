@@ -88,12 +88,6 @@ public abstract class EditorScene : IDisposable
         return data;
     }
 
-    protected static string[] Labels()
-    {
-        var list = Editor.ui.audioList.transform;
-        return Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).GetChild(0).GetComponent<TMPro.TextMeshProUGUI>().text).ToArray();
-    }
-
     protected static AudioSource Source => Editor.ui.audioSource;
     protected static KAudioSource Streamer => Source.GetComponent<KAudioSource>();
 }

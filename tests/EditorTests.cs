@@ -35,11 +35,11 @@ public class EditorTests : EditorScene
 
         Run("import", project);
         Assert.True(File.Exists(project));
-        Assert.Empty(Labels());
+        Assert.Empty(Editor.Labels());
 
         Run("import", Path.Combine(dir, "text.wav"), "import", Path.Combine(dir, "a.wav"));
 
-        Assert.Equal(new[] { "0 a" }, Labels());
+        Assert.Equal(new[] { "0 a" }, Editor.Labels());
         var info = Vars.audioInfos.Single();
         Assert.Equal((300, 2, 8000), (info.samples, info.channels, info.frequency));
         Assert.Equal(a, Data(info.clip));
@@ -72,11 +72,11 @@ public class EditorTests : EditorScene
         Wav("c", 8000, 1, 200);
         Import("a", "b", "c");
         Run("delete");
-        Assert.Equal(3, Labels().Length);
+        Assert.Equal(3, Editor.Labels().Length);
 
         Run("select 1", "delete");
 
-        Assert.Equal(new[] { "0 a", "1 c" }, Labels());
+        Assert.Equal(new[] { "0 a", "1 c" }, Editor.Labels());
         Assert.Equal(new[] { "a", "c" }, Vars.audioInfos.Select(i => i.audioname));
         Assert.Equal(Color.black, Wave.color);
         Assert.Null(Wave.texture);
@@ -125,7 +125,7 @@ public class EditorTests : EditorScene
         Run("open", project);
         Run("open", other);
 
-        Assert.Equal(new[] { "0 a", "1 b" }, Labels());
+        Assert.Equal(new[] { "0 a", "1 b" }, Editor.Labels());
         Assert.Equal(project, Vars.filename);
         Run("select 1", "play");
         Assert.Equal(b, Data(Source.clip));
@@ -181,7 +181,7 @@ public class EditorTests : EditorScene
 
         Run("select 0", "delete", "import", Path.Combine(dir, "c.wav"));
 
-        Assert.Equal(new[] { "0 b", "1 c" }, Labels());
+        Assert.Equal(new[] { "0 b", "1 c" }, Editor.Labels());
         Run("save");
         for (int open = 0; open < 2; open++)
         {
