@@ -65,7 +65,7 @@ public class KAudio : MonoBehaviour
         // Negative indices are not rejected here and would throw when indexing the array.
         if (signs.Count <= index) { Debug.Log("Error Getting Sound : index out of range"); return; }
 
-        FileStream fs = File.OpenRead(soundsInfos[soundFileId].filename);
+        Stream fs = File.OpenRead(soundsInfos[soundFileId].filename);
 
         var sign = (JObject)signs[index];
 
@@ -80,8 +80,14 @@ public class KAudio : MonoBehaviour
         // 1000 stereo samples take 8000 bytes.
         var floats = new float[sam * chl];
 
-        // Play reads the file at the raw offset and does not check compressionMode, so it matches
-        // only uncompressed files.
+        // With gzip, the offsets in the index refer to the uncompressed stream, so the whole file
+        // is inflated before seeking to start, as Load does.
+        if (soundsInfos[soundFileId].compressionMode == CompressMode.GZip)
+        {
+            MemoryStream decompressdata = new MemoryStream();
+            Decompress(fs, decompressdata);
+            fs = decompressdata;
+        }
         fs.Position = s;
         fs.Read(bytes, 0, len);
         fs.Close();
@@ -113,6 +119,11 @@ public class KAudio : MonoBehaviour
         int chl = (int)sign.GetValue("channels");
         int fr = (int)sign.GetValue("frequency");
 
+        // A stream still running on that source is stopped first, so the new sound opens the file
+        // afresh.
+        if (audioSources[audioSourceId].GetComponent<KAudioSource>().isStream)
+            audioSources[audioSourceId].GetComponent<KAudioSource>().Stop();
+
         // Streaming is handed to the KAudioSource on that object, which reads the file itself
         // during its Update.
         audioSources[audioSourceId].GetComponent<KAudioSource>().offset = s;
@@ -120,6 +131,7 @@ public class KAudio : MonoBehaviour
         audioSources[audioSourceId].GetComponent<KAudioSource>().frequency = fr;
         audioSources[audioSourceId].GetComponent<KAudioSource>().channels = chl;
         audioSources[audioSourceId].GetComponent<KAudioSource>().filename = soundsInfos[soundFileId].filename;
+        audioSources[audioSourceId].GetComponent<KAudioSource>().compressionMode = soundsInfos[soundFileId].compressionMode;
         audioSources[audioSourceId].GetComponent<KAudioSource>().isStream = true;
         audioSources[audioSourceId].GetComponent<KAudioSource>().isPlaying = true;
     }

@@ -27,6 +27,8 @@ public class KAudioSource : MonoBehaviour
     [HideInInspector]
     public string filename;
     [HideInInspector]
+    public CompressMode compressionMode;
+    [HideInInspector]
     public bool isStream;
     [HideInInspector]
     public bool isPlaying;
@@ -45,6 +47,14 @@ public class KAudioSource : MonoBehaviour
             if (stream == null)
             {
                 stream = File.OpenRead(filename);
+                // With gzip, offset counts in the uncompressed stream, so the whole file is inflated
+                // before seeking to it.
+                if (compressionMode == CompressMode.GZip)
+                {
+                    MemoryStream decompressdata = new MemoryStream();
+                    KAudio.Decompress(stream, decompressdata);
+                    stream = decompressdata;
+                }
                 stream.Position = offset;
                 // From here on offset counts the bytes of this sound already read, as length does.
                 offset = 0;

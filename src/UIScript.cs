@@ -152,6 +152,9 @@ public class UIScript : MonoBehaviour
             // the current project unchanged.
             Vars.audioInfos = ((AudioList)Vars.BinaryFormatter.Deserialize(ms)).audioInfos;
             Vars.filename = path[0];
+            // The old selection may name no entry of the opened list.
+            Vars.selectedAudioId = -1;
+            Vars.deleteBtn.GetComponent<Button>().enabled = false;
 
 
             // Removes the old labels and rebuilds them so each label id matches its position in

@@ -111,7 +111,7 @@ public class EditorTests : EditorScene
     }
 
     [Fact]
-    public void OpenRebuildsTheListAndLoadsTheCopiesAgain()
+    public void OpenRebuildsTheListAndLoadsTheCopiesAgainAndDropsTheSelection()
     {
         Wav("a", 8000, 1, 300);
         var b = Wav("b", 11025, 2, 200);
@@ -130,6 +130,13 @@ public class EditorTests : EditorScene
         Run("select 1", "play");
         Assert.Equal(b, Data(Source.clip));
         Assert.Equal((11025, 2), (Source.clip.frequency, Source.clip.channels));
+
+        var smaller = Path.Combine(dir, "p", "smaller.kaproj");
+        using (var file = File.Create(smaller))
+            Vars.BinaryFormatter.Serialize(file, new AudioList(new List<AudioInfo> { Vars.audioInfos[0] }));
+        Run("open", smaller, "play", "delete");
+        Assert.Equal(new[] { "0 a" }, Editor.Labels());
+        Assert.Equal(0, Count("Exception"));
     }
 
     [Fact]

@@ -24,13 +24,16 @@ public class RuntimeTests : EditorScene
     }
 
     [Fact]
-    public void PlayPlaysASoundOfARawFile()
+    public void PlayPlaysASoundOfARawOrGzipFile()
     {
         Run("sounds 1 " + raw, "kplay 1 2 0");
 
         Assert.True(Source.isPlaying);
         Assert.Equal(c, Data(Source.clip));
         Assert.Equal((1, 11025), (Source.clip.channels, Source.clip.frequency));
+
+        Run("sounds 7 " + gzip + " gzip", "kplay 7 1 0");
+        Assert.Equal(b, Data(Source.clip));
     }
 
     [Fact]
@@ -48,29 +51,32 @@ public class RuntimeTests : EditorScene
     }
 
     [Fact]
-    public void StreamPlaysTheSoundInChunksThenFreesTheSource()
+    public void StreamPlaysTheSoundOfARawOrGzipFileInChunksThenFreesTheSource()
     {
         Streamer.preloadLength = 600;
-        Run("sounds 4 " + raw, "kstream 4 1 0");
-
-        var chunks = new List<float[]> { Data(Source.clip) };
-        for (int frame = 0; frame < 100 && Streamer.isStream; frame++)
+        foreach (var sounds in new[] { raw, gzip + " gzip" })
         {
-            var playing = Source.clip;
-            Engine.Frame();
-            if (Source.clip != playing && Source.clip != null)
-                chunks.Add(Data(Source.clip));
-        }
+            Run("sounds 4 " + sounds, "kstream 4 1 0");
 
-        Assert.Equal(new[] { 600, 600, 200 }, chunks.Select(chunk => chunk.Length));
-        Assert.Equal(b, chunks.SelectMany(chunk => chunk));
-        Assert.False(Streamer.isStream);
-        Assert.Null(Source.clip);
-        Assert.False(Source.isPlaying);
+            var chunks = new List<float[]> { Data(Source.clip) };
+            for (int frame = 0; frame < 100 && Streamer.isStream; frame++)
+            {
+                var playing = Source.clip;
+                Engine.Frame();
+                if (Source.clip != playing && Source.clip != null)
+                    chunks.Add(Data(Source.clip));
+            }
+
+            Assert.Equal(new[] { 600, 600, 200 }, chunks.Select(chunk => chunk.Length));
+            Assert.Equal(b, chunks.SelectMany(chunk => chunk));
+            Assert.False(Streamer.isStream);
+            Assert.Null(Source.clip);
+            Assert.False(Source.isPlaying);
+        }
     }
 
     [Fact]
-    public void PauseOrStopEndsAStreamAndPauseKeepsAClip()
+    public void PauseStopOrANewStreamEndsAStreamAndPauseKeepsAClip()
     {
         Streamer.preloadLength = 600;
         Run("sounds 5 " + raw);
@@ -87,6 +93,10 @@ public class RuntimeTests : EditorScene
             Assert.Equal(c, Data(Source.clip));
             Run("kstop 0");
         }
+
+        Run("kstream 5 0 0", "kstream 5 2 0");
+        Assert.Equal(c, Data(Source.clip));
+        Run("kstop 0");
 
         Run("kplay 5 0 0", "pause");
         Assert.False(Source.isPlaying);
