@@ -35,7 +35,7 @@ public class AudioInfo
             return clip;
         // Waits in a busy loop until the request finishes, blocking the frame; if the load fails,
         // the clip stays null.
-        var www = UnityWebRequestMultimedia.GetAudioClip("file:///" + Path.GetDirectoryName(Vars.filename) + "\\Audios\\" + filename, AudioType.WAV);
+        using var www = UnityWebRequestMultimedia.GetAudioClip("file:///" + Path.GetDirectoryName(Vars.filename) + "\\Audios\\" + filename, AudioType.WAV);
         www.SendWebRequest();
         while (!www.isDone) ;
         if (www.result == UnityWebRequest.Result.Success)

@@ -179,6 +179,7 @@ public class KAudio : MonoBehaviour
         {
             fs.Position = s;
             fs.Read(bytes, 0, len);
+            fs.Close();
             Buffer.BlockCopy(bytes, 0, floats, 0, len);
         }
 

@@ -145,6 +145,7 @@ public class KAudioSource : MonoBehaviour
         if(isStream)
         {
             isPlaying = false;
+            stream?.Close();
             stream = null;
             clips.Clear();
 
@@ -171,6 +172,7 @@ public class KAudioSource : MonoBehaviour
         if (isStream)
         {
             isPlaying = false;
+            stream?.Close();
             stream = null;
             clips.Clear();
 

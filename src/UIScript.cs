@@ -77,7 +77,7 @@ public class UIScript : MonoBehaviour
 
     IEnumerator GetAudio(string audioname, string filename)
     {
-        var request = UnityWebRequestMultimedia.GetAudioClip("file:///" + Path.GetDirectoryName(Vars.filename) + "\\Audios\\" + filename, AudioType.WAV);
+        using var request = UnityWebRequestMultimedia.GetAudioClip("file:///" + Path.GetDirectoryName(Vars.filename) + "\\Audios\\" + filename, AudioType.WAV);
         yield return request.SendWebRequest();
 
         if (request.result == UnityWebRequest.Result.Success)

@@ -4,7 +4,7 @@ using NAudio.Wave;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : System.IDisposable
     {
         public enum Result { InProgress, Success, DataProcessingError }
 
@@ -33,6 +33,11 @@ namespace UnityEngine.Networking
             }
             isDone = true;
             return this;
+        }
+
+        // The decoded clip stays usable after the request is disposed; there is nothing else to free.
+        public void Dispose()
+        {
         }
     }
 
