@@ -60,7 +60,7 @@ public class KAudio : MonoBehaviour
 
         // Each entry of the index holds start and length in bytes, plus samples, channels and
         // frequency of one sound.
-        var signs = (JArray)JArray.Parse(File.ReadAllText(soundsInfos[soundFileId].filename + ".signs"));
+        var signs = JArray.Parse(File.ReadAllText(soundsInfos[soundFileId].filename + ".signs"));
 
         // Negative indices are not rejected here and would throw when indexing the array.
         if (signs.Count <= index) { Debug.Log("Error Getting Sound : index out of range"); return; }
@@ -108,7 +108,7 @@ public class KAudio : MonoBehaviour
     {
         if (!soundsInfos.ContainsKey(soundFileId)) { Debug.Log("Error Getting Sound : Sound File Id out of range"); return; }
 
-        var signs = (JArray)JArray.Parse(File.ReadAllText(soundsInfos[soundFileId].filename + ".signs"));
+        var signs = JArray.Parse(File.ReadAllText(soundsInfos[soundFileId].filename + ".signs"));
 
         if (signs.Count <= index) { Debug.Log("Error Getting Sound : index out of range"); return; }
 
@@ -140,7 +140,7 @@ public class KAudio : MonoBehaviour
     {
         if (!soundsInfos.ContainsKey(soundFileId)) { Debug.Log("Error Getting Sound : Sound File Id out of range"); return; }
 
-        var signs = (JArray)JArray.Parse(File.ReadAllText(soundsInfos[soundFileId].filename + ".signs"));
+        var signs = JArray.Parse(File.ReadAllText(soundsInfos[soundFileId].filename + ".signs"));
 
         if (signs.Count <= index) { Debug.Log("Error Getting Sound : index out of range"); return; }
 

@@ -96,7 +96,7 @@ public class Vars : MonoBehaviour
 
         // Several bars can fall on the same column when there are more bars than the 800 pixel
         // width.
-        float xscale = (float)width / (float)(values.Length);
+        float xscale = (float)width / values.Length;
         int median = (int)(height / 2.0f); // Want to split the WaveForm in half
 
         // Reduce size to fit into height
